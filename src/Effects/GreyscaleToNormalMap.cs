@@ -83,20 +83,20 @@ namespace UntitledEffect
     private bool Amount3 = false;
     private bool Amount4 = false;
 
-	private struct Vector2f
+	private struct Vector3f
     {
         public float x, y, z;
 
-        public Vector2f(float x, float y, float z)
+        public Vector3f(float x, float y, float z)
         {
             this.x = x;
             this.y = y;
             this.z = z;
         }
 
-        public Vector2f Cross(Vector2f p)
+        public Vector3f Cross(Vector3f p)
         {
-            return new Vector2f(y * p.z - z * p.y, z * p.x - x * p.z, x * p.y - y * p.x);
+            return new Vector3f(y * p.z - z * p.y, z * p.x - x * p.z, x * p.y - y * p.x);
         }
 
 		public void Normalize()
@@ -206,9 +206,9 @@ namespace UntitledEffect
 				float cy = y + 1;
 				float cz = Amp * src[x, y + 1].R;
 
-				Vector2f v1 = new Vector2f(bx-ax, by-ay, bz-az);
-				Vector2f v2 = new Vector2f(cx-ax, cy-ay, cz-az);
-				Vector2f cross = v1.Cross(v2);
+				Vector3f v1 = new Vector3f(bx-ax, by-ay, bz-az);
+				Vector3f v2 = new Vector3f(cx-ax, cy-ay, cz-az);
+				Vector3f cross = v1.Cross(v2);
 				cross.Normalize();
 				cross.x *= nX;
 				cross.y *= nY;
