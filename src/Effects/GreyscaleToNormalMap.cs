@@ -78,10 +78,10 @@ namespace UntitledEffect
       }
     }
 
-	private int Amount1 = 25;
-    private bool Amount2 = false;
-    private bool Amount3 = false;
-    private bool Amount4 = false;
+	private int Amplitude = 25;
+    private bool InvertX = false;
+    private bool InvertY = false;
+    private bool InvertZ = false;
 
 	private struct Vector3f
     {
@@ -142,10 +142,10 @@ namespace UntitledEffect
 
     protected override void OnSetRenderInfo(PropertyBasedEffectConfigToken newToken, RenderArgs dstArgs, RenderArgs srcArgs)
     {
-      Amount1 = ((Int32Property)newToken.GetProperty(PropertyNames.Amount1)).Value;
-      Amount2 = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount2)).Value;
-      Amount3 = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount3)).Value;
-      Amount4 = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount4)).Value;
+      Amplitude = ((Int32Property)newToken.GetProperty(PropertyNames.Amount1)).Value;
+      InvertX = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount2)).Value;
+      InvertY = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount3)).Value;
+      InvertZ = ((BooleanProperty)newToken.GetProperty(PropertyNames.Amount4)).Value;
       base.OnSetRenderInfo(newToken, dstArgs, srcArgs);
     }
 
@@ -173,7 +173,7 @@ namespace UntitledEffect
 
     void Render(Surface dst, Surface src, Rectangle rect)
     {
-		float Amp = Amount1;
+		float Amp = Amplitude;
 		Amp /= 255.0f;
 
 		int minX = rect.Left;
@@ -181,9 +181,9 @@ namespace UntitledEffect
       	int maxY = rect.Bottom;
       	int maxX = rect.Right;
 
-		float nX = Amount2 ? -1 : 1;
-		float nY = Amount3 ? -1 : 1;
-		float nZ = Amount4 ? -1 : 1;
+		float nX = InvertX ? -1 : 1;
+		float nY = InvertY ? -1 : 1;
+		float nZ = InvertZ ? -1 : 1;
 
       for (int y = minY; y < maxY; y++)
       {
